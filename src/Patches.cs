@@ -27,4 +27,38 @@ namespace LynxLeftovers
                 __result += station.StatusText();
         }
     }
+
+    // Alt+Use on a station takes its finished items out instead of opening it.
+    [HarmonyPatch(typeof(Container), "Interact")]
+    internal static class ContainerInteractPatch
+    {
+        private static bool Prefix(Container __instance, bool alt, ref bool __result)
+        {
+            var station = __instance.GetComponent<LeftoverStation>();
+            if (!alt || station == null)
+                return true;
+            station.RequestTakeOutput();
+            __result = true;
+            return false;
+        }
+    }
+
+    // The food entry that eating makes gets the Hearty values.
+    [HarmonyPatch(typeof(Player), "EatFood")]
+    internal static class PlayerEatFoodPatch
+    {
+        private static void Postfix(Player __instance, ItemDrop.ItemData item, bool __result)
+        {
+            if (!__result)
+                return;
+            foreach (Player.Food food in __instance.GetFoods())
+            {
+                if (food.m_item != item)
+                    continue;
+                food.m_health = FoodRules.Health(item);
+                food.m_stamina = FoodRules.Stamina(item);
+                food.m_eitr = FoodRules.Eitr(item);
+            }
+        }
+    }
 }

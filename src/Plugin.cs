@@ -78,7 +78,8 @@ namespace LynxLeftovers
             PrefabManager.OnVanillaPrefabsAvailable += OnVanillaPrefabsAvailable;
 
             _harmony = new Harmony(Guid);
-            // Applies the ItemStand and Container hover postfixes in this assembly.
+            // Applies the ItemStand, Container hover and Player.EatFood postfixes and the Container.Interact
+            // prefix in this assembly.
             _harmony.PatchAll(typeof(Plugin).Assembly);
             Log.LogInfo(ModName + " " + Version + " loaded");
         }
