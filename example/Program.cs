@@ -93,6 +93,8 @@ namespace Example
                 case "build":
                     string prefab = w[1] == "grinder" ? "LynxMeatGrinder" : w[1] == "cask" ? "LynxStockCask" : throw new ArgumentException("build grinder or cask");
                     Piece = UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab(prefab), new Vector3(4f * m_built++, 0f, 0f), Quaternion.identity);
+                    // The game goes on after placing: the new piece has its first frame.
+                    MonoBehaviour.RunFrame(1f);
                     return "Built " + L(Piece.GetComponent<Piece>().m_name) + "\n";
                 case "put":
                     ItemDrop.ItemData item = NewItem(w[1], int.Parse(w[2]));
