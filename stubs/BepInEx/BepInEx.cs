@@ -29,9 +29,7 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class BepInDependency : Attribute
     {
-        public BepInDependency(string dependencyGUID) { DependencyGUID = dependencyGUID; }
-
-        public string DependencyGUID { get; }
+        public BepInDependency(string dependencyGUID) { }
     }
 
     public class PluginInfo
