@@ -250,9 +250,9 @@ namespace LynxLeftovers
             box.center = new Vector3(-0.02f, 0.52f, 0f);
             box.size = new Vector3(1.05f, 1.02f, 0.66f);
 
-            Stewpot grinder = pre.AddComponent<Stewpot>();
-            grinder.m_activeVisual = aura;
-            grinder.m_outputPoint = output;
+            Stewpot cask = pre.AddComponent<Stewpot>();
+            cask.m_activeVisual = aura;
+            cask.m_outputPoint = output;
 
             Sprite icon = cauldron.GetComponent<Piece>()?.m_icon;
             ApplyVanillaCategory(pre);
@@ -387,18 +387,18 @@ namespace LynxLeftovers
 
             // The vanilla mesh group is "New": its LODGroup, the Open/Closed states and the
             // LOD mesh come out.
-            Transform brand = tr.Find("New");
-            if (brand != null)
+            Transform newRoot = tr.Find("New");
+            if (newRoot != null)
             {
-                LODGroup lods = brand.GetComponent<LODGroup>();
+                LODGroup lods = newRoot.GetComponent<LODGroup>();
                 // Unity's bool conversion is false for a missing or destroyed component.
                 if (lods) Object.DestroyImmediate(lods);
-                DestroyChild(brand, "Open");
-                DestroyChild(brand, "Closed");
-                DestroyChild(brand, "blackmetalchestLOD");
+                DestroyChild(newRoot, "Open");
+                DestroyChild(newRoot, "Closed");
+                DestroyChild(newRoot, "blackmetalchestLOD");
                 if (stripBarrelMesh)
                 {
-                    DestroyChild(brand, "blackmetalchest");
+                    DestroyChild(newRoot, "blackmetalchest");
                 }
             }
             DestroyChild(tr, "floor_2x2_snow");

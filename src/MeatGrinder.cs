@@ -16,7 +16,7 @@ namespace LynxLeftovers
             float perItem = Mathf.Max(0.1f, Plugin.GrindSeconds.Value) / PovCompat.SpeedFactor(m_nview);
             float perLeftover = Mathf.Max(1f, Plugin.PointsPerLeftover.Value);
 
-            bool jammed = false;
+            bool working = false;
             string status = "";
             int made = 0;
             const int sanity = 1000;   // never spin on a bad config value
@@ -27,7 +27,7 @@ namespace LynxLeftovers
                 // With nothing left to grind, partial progress is discarded rather than banked.
                 if (item == null) { prog = 0f; break; }      // idle: drop the partial cut
 
-                jammed = true;
+                working = true;
                 status = item.m_shared.m_name;
                 if (prog < perItem) break;                    // mid-grind - resume next tick
 
@@ -52,7 +52,7 @@ namespace LynxLeftovers
             zdo.Set(KeyProgress, prog);
             zdo.Set(KeyPoints, pts);
             // Stays true while any grindable food remains, even mid-grind.
-            zdo.Set(KeyActive, jammed);
+            zdo.Set(KeyActive, working);
             zdo.Set(KeyStatus, status);
         }
 

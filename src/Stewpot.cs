@@ -14,7 +14,7 @@ namespace LynxLeftovers
             float perItem = Mathf.Max(0.1f, Plugin.StewSeconds.Value) / PovCompat.SpeedFactor(m_nview);
             float perLeftover = Mathf.Max(1f, Plugin.PointsPerLeftover.Value);
 
-            bool idle = false;
+            bool working = false;
             string status = "";
             const int sanity = 1000;
 
@@ -49,7 +49,7 @@ namespace LynxLeftovers
 
                 // Set only when the food has enough stock, so the working visual stays off while
                 // short.
-                idle = true;
+                working = true;
                 status = food.m_shared.m_name + "|" + cost.ToString("0.00");
                 if (prog < perItem) break;                     // mid-stew - resume next tick
 
@@ -67,7 +67,7 @@ namespace LynxLeftovers
 
             zdo.Set(KeyProgress, prog);
             zdo.Set(KeyPoints, pts);
-            zdo.Set(KeyActive, idle);
+            zdo.Set(KeyActive, working);
             zdo.Set(KeyStatus, status);
         }
 
