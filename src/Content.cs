@@ -35,7 +35,7 @@ namespace LynxLeftovers
         private static void RegisterLeftovers()
         {
             // Entrails clone with no food stats of its own, teleportable.
-            GameObject pre = PrefabManager.Instance.CreateClonedPrefab("LynxLeftovers", "Entrails");
+            GameObject pre = PrefabManager.Instance.CreateClonedPrefab(FoodRules.LeftoversPrefab, "Entrails");
             ItemDrop.ItemData.SharedData shared = pre.GetComponent<ItemDrop>().m_itemData.m_shared;
             shared.m_name = "$item_lynx_leftovers";
             shared.m_description = "$item_lynx_leftovers_desc";

@@ -44,7 +44,7 @@ namespace LynxLeftovers
             {
                 // Extra rolls are applied once to the whole batch from this tick.
                 made += PovCompat.ExtraRolls(m_nview, made);
-                var leftovers = NewItem("LynxLeftovers", made);
+                var leftovers = NewItem(FoodRules.LeftoversPrefab, made);
                 if (leftovers != null)
                     AddOutput(zdo, leftovers);
             }

@@ -5,7 +5,7 @@ namespace LynxLeftovers
 {
     public class Stewpot : LeftoverStation
     {
-        protected override int OutputQuality { get { return 2; } }   // Hearty
+        protected override int OutputQuality { get { return FoodRules.HeartyQuality; } }
 
         protected override void Tick(ZDO zdo, Inventory inv, float dt)
         {
@@ -56,11 +56,11 @@ namespace LynxLeftovers
                 prog -= perItem;
                 // Floored at 0 because the slack above can leave pts a hair under cost.
                 pts = Mathf.Max(0f, pts - cost);
-                // The copy is taken before the source stack is reduced. Quality 2 matches
+                // The copy is taken before the source stack is reduced. Its quality matches
                 // OutputQuality, so migrated old Hearty items stack with new ones.
                 var hearty = food.Clone();
                 hearty.m_stack = 1;
-                hearty.m_quality = 2;
+                hearty.m_quality = FoodRules.HeartyQuality;
                 inv.RemoveItem(food, 1);
                 AddOutput(zdo, hearty);
             }
