@@ -147,7 +147,7 @@ namespace LynxLeftovers
 
             // The windmill's own grindstone mesh at half size.
             GameObject grindstone = CopyChild(windmill, "grindstone", tr,
-                new Vector3(0f, 0.32999998f, 0f), Vector3.zero, 0.5f);
+                new Vector3(0f, 0.33f, 0f), Vector3.zero, 0.5f);
 
             // Mast up to the propeller, in the grindstone's material.
             const float capBase = 1.44f;

@@ -224,7 +224,7 @@ namespace LynxLeftovers
             float elapsed = 1f;                         // fresh station: one normal second
             if (lastTicks != 0L)
             {
-                elapsed = (float)(now - new System.DateTime(lastTicks)).TotalSeconds;
+                elapsed = (float)(now - new DateTime(lastTicks)).TotalSeconds;
                 // A backwards clock clamps to 0 seconds of work. After two hours away with a
                 // 60-minute cap, the first tick gets 3601 seconds.
                 elapsed = Mathf.Clamp(elapsed, 0f, Plugin.MaxCatchUpMinutes.Value * 60f + 1f);
