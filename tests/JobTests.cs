@@ -79,7 +79,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J1_Load_BindsTheCfgClampedAddsStringsAndPatches()
+        public void Load_BindsTheCfgClampedAddsStringsAndPatches()
         {
             Assert.Contains("LynxLeftovers 1.0.2 loaded", m_fixture.Log.ToString());
             Assert.Equal(1440f, Plugin.MaxCatchUpMinutes.Value);
@@ -90,7 +90,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J2_Compat_AppliesWithItsPluginOnly()
+        public void Compat_AppliesWithItsPluginOnly()
         {
             string log = m_fixture.Log.ToString();
             Assert.Contains("ItemDrawers found: applied 3/3", log);
@@ -105,7 +105,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J3_Content_RegistersItemAndPiecesAndLeavesVanillaAlone()
+        public void Content_RegistersItemAndPiecesAndLeavesVanillaAlone()
         {
             string menu = Run("menu");
             Assert.Contains("Item: Leftovers (LynxLeftovers), stack 50, weight 0.3, food 0/0/0, teleportable True, icon LynxLeftovers, attach leftovers_jar, collider box", menu);
@@ -134,7 +134,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J4_BuildTab_VanillaNameSetsTheCategoryEmptyIsCraftingOtherIsCustom()
+        public void BuildTab_VanillaNameSetsTheCategoryEmptyIsCraftingOtherIsCustom()
         {
             Type content = typeof(Plugin).Assembly.GetType("LynxLeftovers.Content");
             MethodInfo apply = AccessTools.Method(content, "ApplyVanillaCategory");
@@ -159,7 +159,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J5_Grinder_GrindsFoodBanksTheRestAndRefusesExcludedAndPickedFood()
+        public void Grinder_GrindsFoodBanksTheRestAndRefusesExcludedAndPickedFood()
         {
             Assert.Contains("Idle - add cooked food", Run("build grinder", "hover"));
             Assert.Contains("Grinding: Cooked meat", Run("put CookedMeat 3", "put Honey 2", "put Raspberry 1", "wait 5", "hover"));
@@ -170,7 +170,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J6_StockCask_MakesFoodHeartyWhenThereIsStockEnough()
+        public void StockCask_MakesFoodHeartyWhenThereIsStockEnough()
         {
             Assert.Contains("<color=#ff8060>Needs 1.20 stock for Cooked meat</color>",
                 Run("build cask", "put LynxLeftovers 1", "put CookedMeat 2", "wait 5", "hover"));
@@ -180,7 +180,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J7_Output_TakeAndDestroyDropTheStoreAndAFullStackDropsByItself()
+        public void Output_TakeAndDestroyDropTheStoreAndAFullStackDropsByItself()
         {
             Assert.Contains("Dropped: 1 LynxLeftovers", Run("build grinder", "put CookedMeat 1", "wait 10", "take"));
             Assert.Contains("Dropped: nothing", Run("take"));
@@ -200,7 +200,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J8_CatchUp_WorksOffTimeAwayUpToTheCap()
+        public void CatchUp_WorksOffTimeAwayUpToTheCap()
         {
             float grind = Plugin.GrindSeconds.Value, cap = Plugin.MaxCatchUpMinutes.Value;
             try
@@ -220,7 +220,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J9_OldSaves_BecomeRealStacksOnFirstTouch()
+        public void OldSaves_BecomeRealStacksOnFirstTouch()
         {
             Run("build grinder");
             Zdo().Set("lynx_out", "CookedMeat:2|Nope:1|Bad");
@@ -230,7 +230,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J10_EatingHeartyFood_GivesMultipliedValues()
+        public void EatingHeartyFood_GivesMultipliedValues()
         {
             MakeHearty("YggdrasilPorridge");
             Assert.Contains("Ate Hearty YggdrasilPorridge: health 31.05, stamina 14.95, eitr 92", Run("eat YggdrasilPorridge"));
@@ -238,7 +238,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J11_ItemStand_TakesLeftoversOnly()
+        public void ItemStand_TakesLeftoversOnly()
         {
             Assert.Contains("The item stand takes LynxLeftovers", Run("hang LynxLeftovers"));
             Assert.Contains("does not take Entrails", Run("hang Entrails"));
@@ -246,7 +246,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J12_Drawers_RefuseHideAndSkipHeartyFood()
+        public void Drawers_RefuseHideAndSkipHeartyFood()
         {
             Assert.Contains("Drawer CookedMeat: 1", Run("drawer CookedMeat"));
             Run("drawer LynxLeftovers");
@@ -261,7 +261,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J12_AutoPickupThatThrows_StillRestoresBlankedDrops()
+        public void AutoPickupThatThrows_StillRestoresBlankedDrops()
         {
             ItemDrop hearty = MakeHearty("CookedMeat");
             ItemDrop.ItemData data = hearty.m_itemData;
@@ -280,7 +280,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J13_Pov_SetsStationSpeedAndExtraRolls()
+        public void Pov_SetsStationSpeedAndExtraRolls()
         {
             try
             {
@@ -297,7 +297,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J14_SeneaL_ReportsHeartyValues()
+        public void SeneaL_ReportsHeartyValues()
         {
             ItemDrop.ItemData hearty = MakeHearty("YggdrasilPorridge").m_itemData;
             Assert.Equal(31.05f, SeneaL.FoodStats.GetHealth(hearty), 3);
